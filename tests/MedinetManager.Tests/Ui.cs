@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using MedinetManager;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MedinetManager.Tests
+{
+    /// <summary>
+    /// Drives the program's forms as a user would: each test runs on its own UI thread, and the
+    /// modal boxes that a click opens are answered in turn.
+    /// </summary>
+    static class Ui
+    {
+        /// <summary>
+        /// Runs the test in a new empty current directory, with no backup settings saved.
+        /// </summary>
+        public static void Run(Action<string> test)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Environment.CurrentDirectory = dir;
+            ClinNetSetting.BackupSetting.Instance.Reset();
+            Exception error = null;
+            Thread thread = new Thread(() =>
+            {
+                try
+                {
+                    test(dir);
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    form.Dispose();
+                }
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            thread.Join();
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        /// <summary>
+        /// Opens the dialog as the program does, and lets it load.
+        /// </summary>
+        public static frmBackup Open()
+        {
+            frmBackup form = new frmBackup();
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        /// <summary>
+        /// Runs the action in a new application domain whose configuration file has the
+        /// appSetting set to the value, as if the program were started with it.
+        /// </summary>
+        public static void WithSetting(string key, string value, CrossAppDomainDelegate action)
+        {
+            XDocument config = XDocument.Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile);
+            config.Descendants("add").First(e => (string)e.Attribute("key") == key).SetAttributeValue("value", value);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            config.Save(file);
+            AppDomain domain = AppDomain.CreateDomain(key, null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = file });
+            try
+            {
+                domain.DoCallBack(action);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        /// <summary>
+        /// Calls the form's handler, as for a click on a control the user can't reach here.
+        /// </summary>
+        public static void Call(object form, string handler)
+        {
+            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+        }
+
+        public static T Get<T>(object form, string field)
+        {
+            return (T)form.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        /// <summary>
+        /// Does the action, answering each box it opens with the next answer, and returns the
+        /// boxes' messages (a dialog's title where it is no message box).
+        /// </summary>
+        public static List<string> Answering(Action action, params Action<Form>[] answers)
+        {
+            List<string> seen = new List<string>();
+            Queue<Action<Form>> queue = new Queue<Action<Form>>(answers);
+            HashSet<Form> answered = new HashSet<Form>();
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.GetType().Assembly == typeof(Form).Assembly);
+                if (box == null || answered.Contains(box))
+                {
+                    return;
+                }
+                answered.Add(box);
+                FieldInfo text = box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                seen.Add(text != null ? (string)text.GetValue(box) : box.Text);
+                if (queue.Count == 0)
+                {
+                    throw new InvalidOperationException("Unexpected box: " + seen.Last());
+                }
+                queue.Dequeue()(box);
+            };
+            timer.Start();
+            try
+            {
+                action();
+                Application.DoEvents();
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            return seen;
+        }
+
+        /// <summary>
+        /// Clicks the box's button of that text.
+        /// </summary>
+        public static Action<Form> Press(string button)
+        {
+            return box => All(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+        }
+
+        public static IEnumerable<Control> All(Control parent)
+        {
+            foreach (Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (Control grandchild in All(child))
+                {
+                    yield return grandchild;
+                }
+            }
+        }
+    }
+}
