@@ -47,9 +47,28 @@ namespace MedinetManager.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             thread.Join();
+            if (error != null && !AppDomain.CurrentDomain.IsDefaultAppDomain())
+            {
+                // Assertion failures can't cross into the test's own domain; their text can.
+                throw new Exception(error.ToString());
+            }
             if (error != null)
             {
                 ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        /// <summary>
+        /// Starts the stand-in SQL Server on the configured port, unless it is running already.
+        /// </summary>
+        public static void StartServer()
+        {
+            try
+            {
+                SqlServerStub.Program.Start(14330, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"));
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
             }
         }
 
