@@ -362,7 +362,7 @@ namespace MedinetManager
                     }
 
                     progressDlg.AddTask(new Talmevik.MultiThreadProgressDialog.BaseTask("Backup documents ", 10, BackupDocuments));
-                    progress -= 30;
+                    progress -= 10;
 
                     progressDlg.AddTask(new Talmevik.MultiThreadProgressDialog.BaseTask("Zip data to file " + destinationFile, progress, ZipDatabases));
 
@@ -536,11 +536,8 @@ namespace MedinetManager
             sfolderPath = GetFolderPath();
             if (sfolderPath != "")
             {
-                if (listView.Items.Find(sfolderPath, false).ToList().Count == 0)
-                {
-                    // add a folder
-                    listView.Items.Add(sfolderPath).Checked = true;
-                }
+                // add a folder, once
+                AddItem2Listview(sfolderPath);
             }
         }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -47,14 +46,10 @@ namespace MedinetManager.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             thread.Join();
-            if (error != null && !AppDomain.CurrentDomain.IsDefaultAppDomain())
-            {
-                // Assertion failures can't cross into the test's own domain; their text can.
-                throw new Exception(error.ToString());
-            }
             if (error != null)
             {
-                ExceptionDispatchInfo.Capture(error).Throw();
+                // An assertion failure can't cross out of WithSetting's domain; its text can.
+                throw new Exception(error.ToString());
             }
         }
 
@@ -162,6 +157,45 @@ namespace MedinetManager.Tests
         public static Action<Form> Press(string button)
         {
             return box => All(box).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick();
+        }
+
+        /// <summary>
+        /// Picks the folder in a folder browser, down the tree from My Computer, and clicks OK.
+        /// </summary>
+        public static Action<Form> PickFolder(string path)
+        {
+            return box =>
+            {
+                TreeView tree = All(box).OfType<TreeView>().First();
+                tree.Nodes[0].Expand();
+                TreeNode node = tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == "My Computer");
+                node.Expand();
+                node = node.Nodes[0];
+                foreach (string part in path.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    node.Expand();
+                    node = node.Nodes.Cast<TreeNode>().First(n => n.Text == part);
+                }
+                tree.SelectedNode = node;
+                Press("OK")(box);
+            };
+        }
+
+        /// <summary>
+        /// Types the names into a file dialog's file name box, and clicks Open.
+        /// </summary>
+        public static Action<Form> TypeFiles(string names)
+        {
+            return box =>
+            {
+                All(box).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = names;
+                Press("Open")(box);
+            };
+        }
+
+        public static void Click(frmBackup form, string button)
+        {
+            Get<Button>(form, button).PerformClick();
         }
 
         public static IEnumerable<Control> All(Control parent)
