@@ -134,7 +134,9 @@ namespace MedinetManager.Tests
                 seen.Add(text != null ? (string)text.GetValue(box) : box.Text);
                 if (queue.Count == 0)
                 {
-                    throw new InvalidOperationException("Unexpected box: " + seen.Last());
+                    // Closed here and reported below: thrown from the timer, it would leave the box open.
+                    box.Close();
+                    return;
                 }
                 queue.Dequeue()(box);
             };
@@ -147,6 +149,10 @@ namespace MedinetManager.Tests
             finally
             {
                 timer.Dispose();
+            }
+            if (seen.Count > answers.Length)
+            {
+                throw new InvalidOperationException("Unexpected box: " + seen.Last());
             }
             return seen;
         }
