@@ -320,6 +320,7 @@ namespace MedinetManager
 
                     // The database names are matched against the three catalog names read in the
                     // constructor. If two catalogs share a name, one checked row sets both flags.
+                    _backupMedinetContent = _backupMedinet = _backupDemographic = false;
                     foreach (ListViewItem li in listViewDB.CheckedItems)
                     {
                         if (li.Text == MedinetContentDatabase)
@@ -481,6 +482,7 @@ namespace MedinetManager
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                throw;
             }
 
             #endregion
@@ -749,7 +751,7 @@ namespace MedinetManager
             // becomes "".
             if ((lstpath.Length > 1) || !dbValue.StartsWith("\\"))
             {
-                dbInstaledFolder = dbValue.Replace(lstpath[lstpath.Length - 1], "");
+                dbInstaledFolder = dbValue.Substring(0, dbValue.Length - lstpath[lstpath.Length - 1].Length);
             }
 
             return dbInstaledFolder;
