@@ -263,7 +263,7 @@ namespace MedinetManager
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private Talmevik.Common.Utility.ZipUnzip zip = new Talmevik.Common.Utility.ZipUnzip();
-        private void cmdLogin_Click(object sender, EventArgs e)
+        private void btnBackup_Click(object sender, EventArgs e)
         {
 
 
@@ -878,7 +878,7 @@ namespace MedinetManager
             this.btnBackup.TabIndex = 35;
             this.btnBackup.Text = "&Next >>";
             this.btnBackup.UseVisualStyleBackColor = true;
-            this.btnBackup.Click += new System.EventHandler(this.cmdLogin_Click);
+            this.btnBackup.Click += new System.EventHandler(this.btnBackup_Click);
             // 
             // btnCancel
             // 
