@@ -242,7 +242,7 @@ namespace MedinetManager
             listView.Items.Add(file).Checked = true;
         }
 
-        private void SelectALlFilesAndFolders(bool Flag)
+        private void SelectAllFilesAndFolders(bool Flag)
         {
             foreach (ListViewItem li in listView.Items)
             {
@@ -553,7 +553,7 @@ namespace MedinetManager
 
         private void chkInclude_CheckedChanged(object sender, EventArgs e)
         {
-            SelectALlFilesAndFolders(chkInclude.Checked);
+            SelectAllFilesAndFolders(chkInclude.Checked);
         }
 
         /// <summary>
@@ -727,19 +727,19 @@ namespace MedinetManager
         private string ReadDBPathFromP2K()
         {
 
-            string dbInstaledFolder = "";
+            string dbInstalledFolder = "";
 
             // read from the P2K's setting storage
             Microsoft.Win32.RegistryKey os = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("SOFTWARE\\VB and VBA Program Settings\\Practice\\Practice");
             if (os == null)
             {
-                return dbInstaledFolder;
+                return dbInstalledFolder;
             }
 
             object path = os.GetValue("DatabasePath");
             if (path == null)
             {
-                return dbInstaledFolder;
+                return dbInstalledFolder;
             }
 
             string dbValue = path.ToString();
@@ -751,10 +751,10 @@ namespace MedinetManager
             // becomes "".
             if ((lstpath.Length > 1) || !dbValue.StartsWith("\\"))
             {
-                dbInstaledFolder = dbValue.Substring(0, dbValue.Length - lstpath[lstpath.Length - 1].Length);
+                dbInstalledFolder = dbValue.Substring(0, dbValue.Length - lstpath[lstpath.Length - 1].Length);
             }
 
-            return dbInstaledFolder;
+            return dbInstalledFolder;
         }
 
         protected override void Dispose(bool disposing)
