@@ -463,7 +463,7 @@ namespace MedinetManager
                 }
                 if (_backupMedinet && System.IO.File.Exists(MedinetDataFile))
                 {
-                    zip.AddFile(medinetDBPathBackup + "\\" + MedinetDatabase + ".dat", "Databases");
+                    zip.AddFile(MedinetDataFile, "Databases");
                 }
                 // When the demographic catalog has the same name as the main one, its file is the
                 // same .dat file, so it is not added to the archive twice.
@@ -471,7 +471,7 @@ namespace MedinetManager
                 {
                     if (_backupDemographic && System.IO.File.Exists(demoDataFile))
                     {
-                        zip.AddFile(medinetDBPathBackup + "\\" + DemographicDatabase + ".dat", "Databases");
+                        zip.AddFile(demoDataFile, "Databases");
                     }
                 }
 
@@ -534,8 +534,7 @@ namespace MedinetManager
 
         private void btnAddFolder_Click(object sender, EventArgs e)
         {
-            string sfolderPath = "";
-            sfolderPath = GetFolderPath();
+            string sfolderPath = GetFolderPath();
             if (sfolderPath != "")
             {
                 // add a folder, once
